@@ -1,0 +1,49 @@
+using System.Xml;
+
+namespace MivaTia.PrimeHandle.Data
+{
+    /// <summary>
+    /// Reads a bibliography document.
+    /// </summary>
+    public class PrimeBibliography
+    {
+        private XmlDocument _document;
+
+        public PrimeBibliography(XmlDocument xmldoc)
+        {
+            _document = xmldoc;
+        }
+
+        #region Read functions
+        public string[] GetAdditionalDataItems()
+        {
+            return Common.GetAdditionalDataItems(_document);
+        }
+        public string[] GetAuthors()
+        {
+            return Common.GetTexts(_document, "author");
+        }
+        public string GetFirstPage()
+        {
+            XmlNode node = Common.SelectSingleNode(_document.DocumentElement, "pages");
+            if (node == null)
+                return "";
+            return node.InnerText.Split('-')[0].Trim();
+        }
+        public string GetYear()
+        {
+            XmlNode node = Common.SelectSingleNode(_document.DocumentElement, "year");
+            if (node == null)
+                return "";
+            return node.InnerText.Trim();
+        }
+        #endregion
+
+        #region ToString
+        public override string ToString()
+        {
+            return Common.GetPreferredKey(_document);
+        }
+        #endregion
+    }
+}

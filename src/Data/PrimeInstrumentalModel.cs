@@ -1,0 +1,31 @@
+using System.Xml;
+
+namespace MivaTia.PrimeHandle.Data
+{
+    /// <summary>
+    /// Reads a instrumentalModel document.
+    /// </summary>
+    public class PrimeInstrumentalModel
+    {
+        private XmlDocument _document;
+
+        public PrimeInstrumentalModel(XmlDocument xmldoc)
+        {
+            _document = xmldoc;
+        }
+
+        #region Read functions
+        public string[] GetAdditionalDataItems()
+        {
+            return Common.GetAdditionalDataItems(_document);
+        }
+        #endregion
+
+        #region ToString
+        public override string ToString()
+        {
+            return Common.GetPreferredKey(_document);
+        }
+        #endregion
+    }
+}

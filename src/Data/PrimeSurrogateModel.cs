@@ -1,0 +1,31 @@
+using System.Xml;
+
+namespace MivaTia.PrimeHandle.Data
+{
+    /// <summary>
+    /// Reads a surrogateModel document.
+    /// </summary>
+    public class PrimeSurrogateModel
+    {
+        private XmlDocument _document;
+
+        public PrimeSurrogateModel(XmlDocument xmldoc)
+        {
+            _document = xmldoc;
+        }
+
+        #region Read functions
+        public string[] GetAdditionalDataItems()
+        {
+            return Common.GetAdditionalDataItems(_document);
+        }
+        #endregion
+
+        #region ToString
+        public override string ToString()
+        {
+            return Common.GetPreferredKey(_document);
+        }
+        #endregion
+    }
+}
