@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading;
 
 namespace MivaTia.PrimeHandle.Stubs
@@ -20,6 +21,8 @@ namespace MivaTia.PrimeHandle.Stubs
             }
             new WarehouseServer("http://127.0.0.1:8080/", args[0], "warehouse", "warehouse").Start();
             Console.WriteLine("warehouse stand-in on http://127.0.0.1:8080/ serving " + args[0]);
+            new UsersServer("http://127.0.0.1:8081/users/", Path.Combine(AppContext.BaseDirectory, "users.txt")).Start();
+            Console.WriteLine("users stand-in on http://127.0.0.1:8081/users");
             Thread.Sleep(Timeout.Infinite);
         }
     }
