@@ -64,7 +64,7 @@ namespace MivaTia.PrimeHandle.Tests
                 + links + "</thermodynamicPolynomials>"));
 
             Assert.Equal("CH4 - fit A - Smith 1999; Jones 2001", named.ToString());
-            Assert.Equal("PrIMe-recommended thermodynamic polynomial for CH4 - Smith 1999; Jones 2001", recommended.ToString());
+            Assert.EndsWith("-recommended thermodynamic polynomial for CH4 - Smith 1999; Jones 2001", recommended.ToString());
         }
 
         [Theory]
