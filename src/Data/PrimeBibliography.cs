@@ -5,20 +5,13 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a bibliography document.
     /// </summary>
-    public class PrimeBibliography
+    public class PrimeBibliography : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeBibliography(XmlDocument xmldoc)
+        public PrimeBibliography(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
 
         #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
         public string[] GetAuthors()
         {
             return Common.GetTexts(_document, "author");
@@ -36,13 +29,6 @@ namespace MivaTia.PrimeHandle.Data
             if (node == null)
                 return "";
             return node.InnerText.Trim();
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
         }
         #endregion
     }

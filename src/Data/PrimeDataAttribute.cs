@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a dataAttribute document.
     /// </summary>
-    public class PrimeDataAttribute
+    public class PrimeDataAttribute : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeDataAttribute(XmlDocument xmldoc)
+        public PrimeDataAttribute(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

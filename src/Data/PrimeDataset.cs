@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a dataset document.
     /// </summary>
-    public class PrimeDataset
+    public class PrimeDataset : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeDataset(XmlDocument xmldoc)
+        public PrimeDataset(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a chemicalElement document.
     /// </summary>
-    public class PrimeElement
+    public class PrimeElement : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeElement(XmlDocument xmldoc)
+        public PrimeElement(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

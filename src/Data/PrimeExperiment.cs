@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a experiment document.
     /// </summary>
-    public class PrimeExperiment
+    public class PrimeExperiment : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeExperiment(XmlDocument xmldoc)
+        public PrimeExperiment(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

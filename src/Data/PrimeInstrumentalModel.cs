@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a instrumentalModel document.
     /// </summary>
-    public class PrimeInstrumentalModel
+    public class PrimeInstrumentalModel : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeInstrumentalModel(XmlDocument xmldoc)
+        public PrimeInstrumentalModel(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

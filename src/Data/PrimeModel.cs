@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a chemicalModel document.
     /// </summary>
-    public class PrimeModel
+    public class PrimeModel : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeModel(XmlDocument xmldoc)
+        public PrimeModel(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a reactionRate document.
     /// </summary>
-    public class PrimeReactionRate
+    public class PrimeReactionRate : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeReactionRate(XmlDocument xmldoc)
+        public PrimeReactionRate(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a surrogateModel document.
     /// </summary>
-    public class PrimeSurrogateModel
+    public class PrimeSurrogateModel : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeSurrogateModel(XmlDocument xmldoc)
+        public PrimeSurrogateModel(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }

@@ -5,27 +5,10 @@ namespace MivaTia.PrimeHandle.Data
     /// <summary>
     /// Reads a optimizationVariableBounds document.
     /// </summary>
-    public class PrimeVariableBounds
+    public class PrimeVariableBounds : PrimeDocument
     {
-        private XmlDocument _document;
-
-        public PrimeVariableBounds(XmlDocument xmldoc)
+        public PrimeVariableBounds(XmlDocument xmldoc) : base(xmldoc)
         {
-            _document = xmldoc;
         }
-
-        #region Read functions
-        public string[] GetAdditionalDataItems()
-        {
-            return Common.GetAdditionalDataItems(_document);
-        }
-        #endregion
-
-        #region ToString
-        public override string ToString()
-        {
-            return Common.GetPreferredKey(_document);
-        }
-        #endregion
     }
 }
