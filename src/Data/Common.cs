@@ -65,7 +65,18 @@ namespace MivaTia.PrimeHandle.Data
         /// </summary>
         public static string GetPreferredKey(XmlDocument doc)
         {
-            XmlNode node = SelectSingleNode(doc.DocumentElement, "preferredKey");
+            return GetText(doc, "preferredKey");
+        }
+
+        /// <summary>
+        /// Gets the text of the first node at a path relative to the document element
+        /// </summary>
+        /// <param name="doc">the document</param>
+        /// <param name="path">the path</param>
+        /// <returns>the text, or an empty string if there is no such node</returns>
+        internal static string GetText(XmlDocument doc, string path)
+        {
+            XmlNode node = SelectSingleNode(doc.DocumentElement, path);
             if (node == null)
                 return "";
             return node.InnerText;

@@ -18,17 +18,11 @@ namespace MivaTia.PrimeHandle.Data
         }
         public string GetFirstPage()
         {
-            XmlNode node = Common.SelectSingleNode(_document.DocumentElement, "pages");
-            if (node == null)
-                return "";
-            return node.InnerText.Split('-')[0].Trim();
+            return Common.GetText(_document, "pages").Split('-')[0].Trim();
         }
         public string GetYear()
         {
-            XmlNode node = Common.SelectSingleNode(_document.DocumentElement, "year");
-            if (node == null)
-                return "";
-            return node.InnerText.Trim();
+            return Common.GetText(_document, "year").Trim();
         }
         #endregion
     }
