@@ -23,7 +23,7 @@ namespace MivaTia.PrimeHandle
         private static string MakeAuthRequest(string login, string password)
         {
             //makes a few attempts if service is temporary not available
-            int retryCount = 1000;
+            int retryCount = 2;
             do
             {
                 HTTPWorker auth = new HTTPWorker();

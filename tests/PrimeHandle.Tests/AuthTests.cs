@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using MivaTia.PrimeHandle;
 using MivaTia.PrimeHandle.Stubs;
@@ -35,6 +36,14 @@ namespace MivaTia.PrimeHandle.Tests
                     grant.ExecuteNonQuery();
                 }
             }
+            Start();
+        }
+
+        /// <summary>
+        /// Starts the users stand-in anew
+        /// </summary>
+        public void Start()
+        {
             _server = new UsersServer("http://127.0.0.1:18081/users/", Path.Combine(AppContext.BaseDirectory, "users.txt"));
             _server.Start();
         }
@@ -50,8 +59,11 @@ namespace MivaTia.PrimeHandle.Tests
     /// </summary>
     public class AuthTests : IClassFixture<UsersFixture>
     {
+        private UsersFixture _fixture;
+
         public AuthTests(UsersFixture fixture)
         {
+            _fixture = fixture;
         }
 
         [Fact]
@@ -82,6 +94,23 @@ namespace MivaTia.PrimeHandle.Tests
 
             Assert.False(Auth.CheckUser("bob", "wrong", "Submitfile", error));
             Assert.Equal("User bob is not authorized to execute Submitfile", error.ToString());
+        }
+
+        [Fact]
+        public void CheckUserGivesUpSoonWhenTheServiceIsDown()
+        {
+            _fixture.Dispose();
+            try
+            {
+                Task<bool> check = Task.Run(() => Auth.CheckUser("bob", "bob-pw", "Submitfile", null));
+
+                Assert.True(check.Wait(TimeSpan.FromSeconds(10)));
+                Assert.False(check.Result);
+            }
+            finally
+            {
+                _fixture.Start();
+            }
         }
 
         [Fact]
