@@ -1568,7 +1568,7 @@ namespace MivaTia.PrimeHandle
         private HttpWebResponse HTTPRequest(Uri uri, string requestMethod, IDictionary<string,string> headers, byte[] content, string uploadFilePath)
         {
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(uri);
-            ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
+            request.ServerCertificateValidationCallback = ValidateRemoteCertificate;
             if (username != null && password != null)
             {
                 NetworkCredential userpass = new NetworkCredential(username, password);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Xml;
 using MivaTia.PrimeHandle;
@@ -38,6 +39,7 @@ namespace MivaTia.PrimeHandle.Tests
             Assert.Equal(0, refused.status);
             Assert.Equal(401, refused.statusCode);
             Assert.False(wrong.IsAvailable());
+            Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
         }
 
         [Fact]
