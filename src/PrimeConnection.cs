@@ -307,7 +307,7 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 HttpWebResponse response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                int lengthOfMsg = int.Parse(response.GetResponseHeader("Content-Length"));
+                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 MemoryStream ms = new MemoryStream();
                 const int bufferLength = 4096;
@@ -361,7 +361,7 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 HttpWebResponse response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                int lengthOfMsg = int.Parse(response.GetResponseHeader("Content-Length"));
+                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 StreamReader strReader = new StreamReader(s);
                 tresult = strReader.ReadToEnd();
@@ -412,8 +412,8 @@ namespace MivaTia.PrimeHandle
                 res.Credentials = c;
                 XmlReaderSettings settings = new XmlReaderSettings();
                 settings.XmlResolver = res;
-                XmlReader reader = XmlReader.Create(url, settings);
-                tresult.Load(reader);
+                using (XmlReader reader = XmlReader.Create(url, settings))
+                    tresult.Load(reader);
                 tstatus = 1;
                 tstatusMessage = "200: OK";
                 tstatusCode = 200;
@@ -952,13 +952,14 @@ namespace MivaTia.PrimeHandle
             int tstatus = 0;
             string tstatusMessage = "";
             int tstatusCode = 0;
+            HttpWebResponse response = null;
             try
             {
                 string url = this.GetUrl(strPath);
                 Uri uri = new Uri(url);
-                HttpWebResponse response = this.HTTPRequest(uri, "GET", null, null, null);
+                response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                int lengthOfMsg = int.Parse(response.GetResponseHeader("Content-Length"));
+                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 using (FileStream fileStream = new FileStream(@localPath, FileMode.Create, FileAccess.Write))
                 {
@@ -989,6 +990,11 @@ namespace MivaTia.PrimeHandle
                     tstatusCode = Int32.Parse(ss.Split(')')[0]);
                 }
                 catch { }
+            }
+            finally
+            {
+                if (response != null)
+                    response.Close();
             }
             tmp.result = tresult;
             tmp.status = tstatus;
@@ -1185,7 +1191,7 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 HttpWebResponse response = this.HTTPRequest(uri, "DELETE", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                if (tstatusCode == 200)
+                if (tstatusCode == 200 || tstatusCode == 204)
                 {
                     tresult = true;
                     tstatusMessage = tstatusCode + ": " + response.StatusDescription;
@@ -1317,7 +1323,7 @@ namespace MivaTia.PrimeHandle
                 sb.Append("</propfind>");
                 IDictionary<string, string> dict = new Dictionary<string, string>();
                 dict.Add("Depth", "1");
-                HttpWebResponse response = this.HTTPRequest(uri, "PROPFIND", null, Encoding.UTF8.GetBytes(sb.ToString()), null);
+                HttpWebResponse response = this.HTTPRequest(uri, "PROPFIND", dict, Encoding.UTF8.GetBytes(sb.ToString()), null);
                 tstatusCode = (int)response.StatusCode;
 
                 if (tstatusCode == 207)
@@ -1384,7 +1390,7 @@ namespace MivaTia.PrimeHandle
                 sb.Append("</propfind>");
                 IDictionary<string, string> dict = new Dictionary<string, string>();
                 dict.Add("Depth", "1");
-                HttpWebResponse response = this.HTTPRequest(uri, "PROPFIND", null, Encoding.UTF8.GetBytes(sb.ToString()), null);
+                HttpWebResponse response = this.HTTPRequest(uri, "PROPFIND", dict, Encoding.UTF8.GetBytes(sb.ToString()), null);
                 tstatusCode = (int)response.StatusCode;
                 if (tstatusCode == 207)
                 {
