@@ -92,7 +92,7 @@ namespace MivaTia.PrimeHandle.Data
                         product = product + (-nu).ToString() + reactants.Rows[i]["key"].ToString() + " + ";
                 }
             }
-            returnStr = returnStr + product.TrimEnd(" + ".ToCharArray()) + " = " + reactant.TrimEnd(" + ".ToCharArray());
+            returnStr = returnStr + product.Remove(Math.Max(0, product.Length - 3)) + " = " + reactant.Remove(Math.Max(0, reactant.Length - 3));
 
             return returnStr;
         }

@@ -78,7 +78,7 @@ namespace MivaTia.PrimeHandle.Data
             string speciesKeys = "";
             DataTable species = GetSpecies();
             for(int i=0; i<species.Rows.Count; i++)
-                speciesKeys = species.Rows[i]["key"].ToString();
+                speciesKeys += (i > 0 ? "; " : "") + species.Rows[i]["key"].ToString();
 
             if(this.GetPrimeID()=="thp00000000")
                 returnStr +="PrIMe-recommended thermodynamic polynomial for ";
