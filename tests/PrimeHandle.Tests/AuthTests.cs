@@ -97,15 +97,15 @@ namespace MivaTia.PrimeHandle.Tests
         }
 
         [Fact]
-        public void CheckUserGivesUpSoonWhenTheServiceIsDown()
+        public async Task CheckUserGivesUpSoonWhenTheServiceIsDown()
         {
             _fixture.Dispose();
             try
             {
                 Task<bool> check = Task.Run(() => Auth.CheckUser("bob", "bob-pw", "Submitfile", null));
 
-                Assert.True(check.Wait(TimeSpan.FromSeconds(10)));
-                Assert.False(check.Result);
+                Assert.Same(check, await Task.WhenAny(check, Task.Delay(TimeSpan.FromSeconds(10))));
+                Assert.False(await check);
             }
             finally
             {
