@@ -80,19 +80,19 @@ namespace MivaTia.PrimeHandle.Data
                 if(nu>0)
                 {
                     if(nu==1)
-                        reactant +=reactants.Rows[i]["key"].ToString() + " + ";
+                        product +=reactants.Rows[i]["key"].ToString() + " + ";
                     else
-                        reactant = reactant + (nu).ToString() + reactants.Rows[i]["key"].ToString() + " + ";
+                        product = product + nu.ToString() + reactants.Rows[i]["key"].ToString() + " + ";
                 }
                 else
                 {
                     if(nu==-1)
-                        product +=reactants.Rows[i]["key"].ToString() + " + ";
+                        reactant +=reactants.Rows[i]["key"].ToString() + " + ";
                     else
-                        product = product + (-nu).ToString() + reactants.Rows[i]["key"].ToString() + " + ";
+                        reactant = reactant + (-nu).ToString() + reactants.Rows[i]["key"].ToString() + " + ";
                 }
             }
-            returnStr = returnStr + product.Remove(Math.Max(0, product.Length - 3)) + " = " + reactant.Remove(Math.Max(0, reactant.Length - 3));
+            returnStr = returnStr + reactant.Remove(Math.Max(0, reactant.Length - 3)) + " = " + product.Remove(Math.Max(0, product.Length - 3));
 
             return returnStr;
         }
