@@ -307,7 +307,6 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 HttpWebResponse response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 MemoryStream ms = new MemoryStream();
                 const int bufferLength = 4096;
@@ -361,7 +360,6 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 HttpWebResponse response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 StreamReader strReader = new StreamReader(s);
                 tresult = strReader.ReadToEnd();
@@ -959,7 +957,6 @@ namespace MivaTia.PrimeHandle
                 Uri uri = new Uri(url);
                 response = this.HTTPRequest(uri, "GET", null, null, null);
                 tstatusCode = (int)response.StatusCode;
-                long lengthOfMsg = response.ContentLength;
                 Stream s = response.GetResponseStream();
                 using (FileStream fileStream = new FileStream(@localPath, FileMode.Create, FileAccess.Write))
                 {
@@ -1907,7 +1904,6 @@ namespace MivaTia.PrimeHandle
                     }
                     else
                     {
-                        bool tav = (bool)Exist(strPath).result;
                         primeId = Common.GetPrimeID(tmpdoc);
                         if (primeId != name)
                         {
