@@ -587,9 +587,9 @@ namespace MivaTia.PrimeHandle
                             break;
                         case "bibliography":
                             tresult += xmlelement + ": ";
-                            PrimeBibliography bbb = new PrimeBibliography(tmpdoc);
-                            tresult += bbb.ToString();
-                            additionalDataItems = bbb.GetAdditionalDataItems();
+                            PrimeBibliography bib = new PrimeBibliography(tmpdoc);
+                            tresult += bib.ToString();
+                            additionalDataItems = bib.GetAdditionalDataItems();
                             for (int i = 0; i < additionalDataItems.Length; i++)
                             {
                                 tresult += " " + additionalDataItems[i].Replace("\n", " ");
@@ -1601,14 +1601,14 @@ namespace MivaTia.PrimeHandle
                     request.ContentType = "text/xml";
                     request.ContentLength = new FileInfo(uploadFilePath).Length;
                     requestStream = request.GetRequestStream();
-                    using (FileStream fileStram = new FileStream(uploadFilePath, FileMode.Open, FileAccess.Read))
+                    using (FileStream fileStream = new FileStream(uploadFilePath, FileMode.Open, FileAccess.Read))
                     {
                         const int bufferLength = 4096;
                         byte[] buffer = new byte[bufferLength];
                         int count = 0;
                         do
                         {
-                            count = fileStram.Read(buffer, 0, buffer.Length);
+                            count = fileStream.Read(buffer, 0, buffer.Length);
                             requestStream.Write(buffer, 0, count);
                         } while (count > 0);
                     }
@@ -1983,18 +1983,18 @@ namespace MivaTia.PrimeHandle
                     tmp = this.Search("depository/bibliography/catalog/", args, "SHALLOW");
                     break;
                 case "experiment":
-                    XmlNodeList gtexl = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
-                    XmlNode eki = Common.SelectSingleNode(tmpdoc.DocumentElement, "apparatus/kind");
-                    string tkind = eki.InnerText;
+                    XmlNodeList experimentBibliographyIds = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
+                    XmlNode kindNode = Common.SelectSingleNode(tmpdoc.DocumentElement, "apparatus/kind");
+                    string tkind = kindNode.InnerText;
                     if (tkind.Contains(" ")) {
                         tkind = "\"" + tkind + "\"";
                     }
                     args += "CONTAINS(experiment_apparatus_kind, '" + EscapeLiteral(tkind) + "')";
-                    if (gtexl != null)
+                    if (experimentBibliographyIds != null)
                     {
-                        for (int i = 0; i < gtexl.Count; i++)
+                        for (int i = 0; i < experimentBibliographyIds.Count; i++)
                         {
-                            args += " AND CONTAINS(experiment_bibliography_primeID, '" + EscapeLiteral(gtexl[i].InnerText) + "')";
+                            args += " AND CONTAINS(experiment_bibliography_primeID, '" + EscapeLiteral(experimentBibliographyIds[i].InnerText) + "')";
                         }
                     }
                     tmp = this.Search("depository/experiments/catalog/", args, "SHALLOW");
@@ -2013,11 +2013,11 @@ namespace MivaTia.PrimeHandle
                     tmp = this.Search("depository/reactions/data/" + tlpid + "/", args, "SHALLOW");
                     break;
                 case "reaction":
-                    XmlNodeList ref1 = Common.GetField(tmpdoc, "reactants/speciesLink/@primeID");
-                    args += "CONTAINS(reaction_reactant_primeID, '" + EscapeLiteral(ref1[0].InnerText) + "')";
-                    for (int i = 1; i < ref1.Count; i++)
+                    XmlNodeList reactantIds = Common.GetField(tmpdoc, "reactants/speciesLink/@primeID");
+                    args += "CONTAINS(reaction_reactant_primeID, '" + EscapeLiteral(reactantIds[0].InnerText) + "')";
+                    for (int i = 1; i < reactantIds.Count; i++)
                     {
-                        args += " AND CONTAINS(reaction_reactant_primeID, '" + EscapeLiteral(ref1[i].InnerText) + "')";
+                        args += " AND CONTAINS(reaction_reactant_primeID, '" + EscapeLiteral(reactantIds[i].InnerText) + "')";
                     }
                     tmp = this.Search("depository/reactions/catalog/", args, "SHALLOW");
                     break;
@@ -2063,13 +2063,13 @@ namespace MivaTia.PrimeHandle
                     break;
                 case "optimizationVariableBounds":
                     string topvid = PathSegment(Common.SelectSingleNode(tmpdoc.DocumentElement, "optimizationVariableLink/@primeID").InnerText);
-                    XmlNodeList tgtext = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
+                    XmlNodeList boundsBibliographyIds = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
                     args += "CONTAINS('" + EscapeLiteral(topvid) + "')";
-                    if (tgtext != null)
+                    if (boundsBibliographyIds != null)
                     {
-                        for (int i = 0; i < tgtext.Count; i++)
+                        for (int i = 0; i < boundsBibliographyIds.Count; i++)
                         {
-                            args += " AND CONTAINS('" + EscapeLiteral(tgtext[i].InnerText) + "')";
+                            args += " AND CONTAINS('" + EscapeLiteral(boundsBibliographyIds[i].InnerText) + "')";
                         }
                     }
                     tmp = this.Search("depository/optimizationVariables/data/" + topvid + "/", args, "SHALLOW");
@@ -2102,13 +2102,13 @@ namespace MivaTia.PrimeHandle
                     break;
                 case "thermodynamicPolynomials":
                     string tspid = PathSegment(Common.SelectSingleNode(tmpdoc.DocumentElement, "speciesLink/@primeID").InnerText);
-                    XmlNodeList thtext = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
+                    XmlNodeList thermoBibliographyIds = Common.GetField(tmpdoc, "bibliographyLink/@primeID");
                     args += "CONTAINS(thermodynamicData_species_primeID, '" + EscapeLiteral(tspid) + "')";
-                    if (thtext != null)
+                    if (thermoBibliographyIds != null)
                     {
-                        for (int i = 0; i < thtext.Count; i++)
+                        for (int i = 0; i < thermoBibliographyIds.Count; i++)
                         {
-                            args += " AND CONTAINS(thermodynamicData_bibliography_primeID, '" + EscapeLiteral(thtext[i].InnerText) + "')";
+                            args += " AND CONTAINS(thermodynamicData_bibliography_primeID, '" + EscapeLiteral(thermoBibliographyIds[i].InnerText) + "')";
                         }
                     }
                     tmp = this.Search("depository/species/data/" + tspid + "/", args, "SHALLOW");
