@@ -9,7 +9,7 @@ using Xunit;
 namespace MivaTia.PrimeHandle.Tests
 {
     /// <summary>
-    /// PrimeConnection's raw WebDAV jobs against the warehouse stand-in
+    /// PrimeConnection's raw WebDAV calls against the warehouse stand-in
     /// </summary>
     [Collection("Warehouse")]
     public class PrimeConnectionTests
