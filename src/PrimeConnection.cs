@@ -973,7 +973,6 @@ namespace MivaTia.PrimeHandle
                 tstatusMessage = tstatusCode + ": " + response.StatusDescription;
                 tstatus = 1;
                 s.Close();
-                response.Close();
             }
             catch (Exception webexcp)
             {
